@@ -77,27 +77,30 @@ namespace zenretix
         /// <param name="ProssName"></param>
         public static void 进程_取进程名结束(string ProssName)
         {
-            // Removes ".exe" wherever it appears and only in that lower-case form, so "a.EXE"
-            // passes through unchanged.
-            string s2 = ProssName.Replace(".exe", "");
-            try
-            {
+            // Removes ".exe" wherever it appears, in any case.
+            string s2 = ProssName.Replace(".exe", "", StringComparison.OrdinalIgnoreCase);
+            List<Exception> errors = new List<Exception>();
 
-                Process[] p1 = Process.GetProcessesByName(s2);
-                for (int i = 0; i < p1.Length; i++)
+            Process[] p1 = Process.GetProcessesByName(s2);
+            for (int i = 0; i < p1.Length; i++)
+            {
+                if (p1[i].ProcessName == s2)
                 {
-                    if (p1[i].ProcessName == s2)
+                    try
                     {
                         p1[i].Kill();
                     }
+                    catch (Exception e)
+                    {
+                        // A failing Kill doesn't stop the loop; the failures are thrown after it.
+                        Console.WriteLine(e.Message);
+                        errors.Add(e);
+                    }
                 }
-
             }
-
-            catch (Exception e)
+            if (errors.Count > 0)
             {
-                // The first failing Kill ends the loop and leaves later matches running.
-                Console.WriteLine(e.Message);
+                throw new AggregateException(errors);
             }
         }//确认无误
 
@@ -229,12 +232,11 @@ namespace zenretix
             Process[] p = Process.GetProcesses();
             for (int i = 0; i < p.Length; i++)
             {
-                // There is no break, so when several processes share the handle the last one wins.
-                // A handle of 0 matches every process without a main window, and reading
-                // MainModule of a protected or system process throws, uncaught here.
-                if ((int)p[i].MainWindowHandle == hwnd)
+                // A handle of 0 is no window's, so it matches no process; the first match wins.
+                if (hwnd != 0 && (int)p[i].MainWindowHandle == hwnd)
                 {
                     str = p[i].MainModule.FileName.ToString();
+                    break;
                 }
             }
             return str;
@@ -277,20 +279,26 @@ namespace zenretix
         //通过进程名结束所有进程,只能根据进程名，不能指定PID
         public static void 进程_进程结束(string name)
         {
-            // Any failure ends the loop silently, and later matches stay running.
-            try
+            // A failing Kill doesn't stop the loop; the failures are thrown after it.
+            List<Exception> errors = new List<Exception>();
+            Process[] a = Process.GetProcesses();
+            foreach (Process p in a)
             {
-                Process[] a = Process.GetProcesses();
-                foreach (Process p in a)
+                if (name == p.ProcessName)
                 {
-                    if (name == p.ProcessName)
+                    try
                     {
                         p.Kill();
                     }
+                    catch (Exception e)
+                    {
+                        errors.Add(e);
+                    }
                 }
             }
-            catch (Exception)
+            if (errors.Count > 0)
             {
+                throw new AggregateException(errors);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace zenretix.Tests
@@ -34,6 +35,31 @@ namespace zenretix.Tests
         }
 
         Process StartSleep(string name) => Start(CopyOfSleep(name), "600");
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct CapHeader { public uint Version; public int Pid; }
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct CapData { public uint Effective, Permitted, Inheritable; }
+
+        [DllImport("libc.so.6")]
+        static extern int capget(ref CapHeader header, [In, Out] CapData[] data);
+
+        [DllImport("libc.so.6")]
+        static extern int capset(ref CapHeader header, CapData[] data);
+
+        /// <summary>
+        /// Gives or takes CAP_KILL for the calling thread alone, so that root may fail to end
+        /// another user's process.
+        /// </summary>
+        static void CapKill(bool on)
+        {
+            var header = new CapHeader { Version = 0x20080522 };
+            var data = new CapData[2];
+            Assert.Equal(0, capget(ref header, data));
+            data[0].Effective = on ? data[0].Effective | 1u << 5 : data[0].Effective & ~(1u << 5);
+            Assert.Equal(0, capset(ref header, data));
+        }
 
         public void Dispose()
         {
@@ -104,6 +130,27 @@ namespace zenretix.Tests
             进程.进程_取进程名结束(UniqueName());
             Assert.True(b1.WaitForExit(5000));
             Assert.False(c1.HasExited);
+
+            // A match that can't be ended (here another user's, listed first) leaves none of the
+            // others running, and the caller is told.
+            string d = UniqueName();
+            File.SetUnixFileMode(dir.FullName, (UnixFileMode)0b111_101_101);
+            Process other = Start("setpriv", "--reuid=65534", "--regid=65534", "--clear-groups", CopyOfSleep(d), "600");
+            Process d1 = StartSleep(d);
+            CapKill(false);
+            try
+            {
+                Assert.Throws<AggregateException>(() => 进程.进程_进程结束(d));
+                Assert.True(d1.WaitForExit(5000));
+                Process d2 = StartSleep(d);
+                Assert.Throws<AggregateException>(() => 进程.进程_取进程名结束(d));
+                Assert.True(d2.WaitForExit(5000));
+                Assert.False(other.HasExited);
+            }
+            finally
+            {
+                CapKill(true);
+            }
         }
 
         [Fact]
@@ -146,9 +193,8 @@ namespace zenretix.Tests
         {
             Assert.Equal("", 进程.进程_句柄取进程路径(0x7ffffff0));
 
-            // Every process has main-window handle 0 here, the kernel's threads too, and these
-            // have no main module: as the method says, reading it throws, uncaught.
-            Assert.Throws<NullReferenceException>(() => 进程.进程_句柄取进程路径(0));
+            // Every process has main-window handle 0 here, but 0 is no window's handle.
+            Assert.Equal("", 进程.进程_句柄取进程路径(0));
         }
     }
 }
