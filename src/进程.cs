@@ -133,9 +133,7 @@ namespace zenretix
                 }
             }
             if (boolPD == true)
-            {
             { return true; }
-            }
             else
             { return false; }
         }
@@ -235,7 +233,7 @@ namespace zenretix
                 // A handle of 0 is no window's, so it matches no process; the first match wins.
                 if (hwnd != 0 && (int)p[i].MainWindowHandle == hwnd)
                 {
-                    str = p[i].MainModule.FileName.ToString();
+                    str = p[i].MainModule.FileName;
                     break;
                 }
             }
@@ -255,7 +253,7 @@ namespace zenretix
             {
                 if (p[i].ProcessName == prossName)
                 {
-                    return p[i].MainModule.FileName.ToString();
+                    return p[i].MainModule.FileName;
                 }
             }
             return "";
