@@ -185,16 +185,16 @@ namespace zenretix
         /// <returns></returns>
         static public List<int> 进程_窗口标题取进程PED(string Title)
         {
-            List<int> i = new List<int>();
+            List<int> pids = new List<int>();
             Process[] p1 = Process.GetProcesses();
             for (int j = 0; j < p1.Length; j++)
             {
                 if (p1[j].MainWindowTitle.IndexOf(Title) != -1)
                 {
-                    i.Add(p1[j].Id);
+                    pids.Add(p1[j].Id);
                 }
             }
-            return i;
+            return pids;
 
         }//确认无误
 
